@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using DrawingCleanupTool.DAS.Client.Models;
+using File = System.IO.File;
+
+namespace DrawingCleanupTool.DAS.Client.Services;
+
+internal interface IDrawingService
+{
+    public Task<List<DrawingModel>> ListFiles(string folderPath);
+}

@@ -1,0 +1,6 @@
+namespace DrawingCleanupTool.DAS.Client.Utils;
+
+public interface IApplicationContextProvider
+{
+    public string GetBaseDirectory();
+}

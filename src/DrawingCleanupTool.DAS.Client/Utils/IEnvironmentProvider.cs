@@ -1,0 +1,6 @@
+namespace DrawingCleanupTool.DAS.Client.Utils;
+
+public interface IEnvironmentProvider
+{
+    public string GetEnvironmentVariable(string variable);
+}

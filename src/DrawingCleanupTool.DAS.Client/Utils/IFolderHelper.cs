@@ -1,0 +1,8 @@
+using log4net;
+
+namespace DrawingCleanupTool.DAS.Client.Utils;
+
+internal interface IFolderHelper
+{
+    public string GetHighestVersionPath(IRegistryHelper registryHelper);
+}
