@@ -201,7 +201,7 @@ namespace DrawingCleanupTool.DAS.Client.Servers
             arguments += " --PrioritySchedulingFlag=true";
 
             _server = new Process();
-            _server.StartInfo.FileName = DotNetCliLocator.GetDotNetCliPath();
+            _server.StartInfo.FileName = new DotNetCliLocator().GetDotNetCliPathWithDefaults();
             _server.StartInfo.Arguments = $"{ApplicationConstants.ServerDllName} {arguments}";
             _server.StartInfo.UseShellExecute = false;
             _server.StartInfo.CreateNoWindow = false;
