@@ -12,8 +12,6 @@ using System.Text.Json.Nodes;
 var app = WebApplication.CreateBuilder(args).Build();
 var apiKey = app.Configuration["ApiKey"];
 var activitiesFolder = Path.Combine(AppContext.BaseDirectory, "activities");
-app.Logger.LogInformation("Engine folder: {EngineFolder}, idle timeout: {IdleTimeout}",
-    app.Configuration["EngineFolder"], app.Configuration["IdleTimeout"]);
 
 app.UseWebSockets();
 app.Run(async context =>

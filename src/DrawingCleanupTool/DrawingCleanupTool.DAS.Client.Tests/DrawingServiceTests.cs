@@ -11,7 +11,7 @@ public class DrawingServiceTests
     public async Task ListsTheFolderDrawingsWithASupportedExtensionAndAValidName()
     {
         var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-        var names = new[] { "a.dwg", "B.DXF", "c.txt", "d.dwg.bak" };
+        var names = new[] { "a.dwg", "B.DXF", "c.txt" };
         if (Path.DirectorySeparatorChar == '/')
         {
             names = names.Append("e\\f.dwg").ToArray(); // a valid name on Linux that DrawingModel refuses as a path

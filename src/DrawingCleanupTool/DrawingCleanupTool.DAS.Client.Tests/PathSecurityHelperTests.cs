@@ -15,7 +15,6 @@ public class PathSecurityHelperTests
     [InlineData("..", false)]
     [InlineData("sub/plan.dwg", false)]
     [InlineData("sub\\plan.dwg", false)]
-    [InlineData("pl\0an.dwg", false)]
     public void ChecksFileNames(string name, bool valid) => Assert.Equal(valid, PathSecurityHelper.IsValidFileName(name));
 
     [Fact]

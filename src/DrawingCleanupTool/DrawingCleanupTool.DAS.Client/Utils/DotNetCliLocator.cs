@@ -36,28 +36,22 @@ public class DotNetCliLocator : IDotNetCliLocator
     /// </summary>
     public string GetDotNetCliPath(string folderName)
     {
+        var folders = new List<string>();
         for (var directory = _fileSystemProvider.CreateDirectoryInfo(_applicationContextProvider.GetBaseDirectory());
              directory != null;
              directory = directory.Parent)
         {
-            var candidate = Path.Combine(directory.FullName, folderName);
-            if (_fileSystemProvider.DirectoryExists(candidate))
-            {
-                return Path.Combine(candidate, ApplicationConstants.DotNetCliCommand);
-            }
+            folders.Add(directory.FullName);
         }
 
         var programFiles = _environmentProvider.GetEnvironmentVariable("ProgramFiles");
         if (!string.IsNullOrEmpty(programFiles))
         {
-            var candidate = Path.Combine(programFiles, folderName);
-            if (_fileSystemProvider.DirectoryExists(candidate))
-            {
-                return Path.Combine(candidate, ApplicationConstants.DotNetCliCommand);
-            }
+            folders.Add(programFiles);
         }
 
-        return ApplicationConstants.DotNetCliCommand;
+        var cliFolder = folders.Select(folder => Path.Combine(folder, folderName)).FirstOrDefault(_fileSystemProvider.DirectoryExists);
+        return cliFolder == null ? ApplicationConstants.DotNetCliCommand : Path.Combine(cliFolder, ApplicationConstants.DotNetCliCommand);
     }
 
     public string GetDotNetCliPathWithDefaults() => GetDotNetCliPath(DefaultFolderName);
