@@ -21,12 +21,12 @@ public class WebSocketServiceTests
         public void Dispose() { }
     }
 
-    /// <summary>Answers each message with the next of its replies and keeps what it was sent.</summary>
+    /// <summary>Answers each message with the next of its replies, a null one timing out as a ClientWebSocket does, and keeps what it was sent.</summary>
     private sealed class Socket : IClientWebSocket
     {
-        private readonly Queue<string> _replies;
+        private readonly Queue<string?> _replies;
         public List<JObject> Sent { get; } = new();
-        public Socket(IEnumerable<string> replies) => _replies = new Queue<string>(replies);
+        public Socket(IEnumerable<string?> replies) => _replies = new Queue<string?>(replies);
         public WebSocketState State { get; private set; } = WebSocketState.Open;
 
         public Task SendAsync(ArraySegment<byte> buffer, WebSocketMessageType messageType, bool endOfMessage, CancellationToken ct)
@@ -37,7 +37,13 @@ public class WebSocketServiceTests
 
         public Task<WebSocketReceiveResult> ReceiveAsync(ArraySegment<byte> buffer, CancellationToken ct)
         {
-            var reply = Encoding.UTF8.GetBytes(_replies.Dequeue());
+            var text = _replies.Dequeue();
+            if (text == null)
+            {
+                State = WebSocketState.Aborted;
+                throw new OperationCanceledException();
+            }
+            var reply = Encoding.UTF8.GetBytes(text);
             Array.Copy(reply, 0, buffer.Array!, buffer.Offset, reply.Length);
             return Task.FromResult(new WebSocketReceiveResult(reply.Length, WebSocketMessageType.Text, true));
         }
@@ -55,9 +61,9 @@ public class WebSocketServiceTests
 
     private sealed class Service : WebSocketService
     {
-        private readonly Socket _socket;
-        public Service(IDasLocalServer server, Socket socket) : base(server) => _socket = socket;
-        protected override Task<IClientWebSocket> ConnectAsync(CancellationToken ct) => Task.FromResult<IClientWebSocket>(_socket);
+        private readonly Queue<Socket> _sockets;
+        public Service(IDasLocalServer server, params Socket[] sockets) : base(server) => _sockets = new Queue<Socket>(sockets);
+        protected override Task<IClientWebSocket> ConnectAsync(CancellationToken ct) => Task.FromResult<IClientWebSocket>(_sockets.Dequeue());
     }
 
     [Fact]
@@ -88,5 +94,18 @@ public class WebSocketServiceTests
         Assert.All(socket.Sent, message => Assert.Equal(server.ApiKey.ToString(), (string?)message["headers"]!["apiKey"]));
         Assert.Equal(new Uri(drawings[1].FullName).ToString(), (string?)socket.Sent[0]["data"]!["arguments"]!["inputFile"]!["url"]);
         Assert.Equal(WebSocketState.Closed, socket.State);
+    }
+
+    [Fact]
+    public async Task ReconnectsAfterAReceiveTimesOut()
+    {
+        var drawings = new[] { "late.dwg", "next.dwg" }.Select(name => new DrawingModel(name, Path.Combine(Path.GetTempPath(), name))).ToList();
+        var next = new Socket(new[] { "{\"status\":\"completed\"}" });
+
+        var summary = await new Service(new Server(), new Socket(new string?[] { null }), next).SubmitWorkItems(drawings);
+
+        Assert.Equal(new[] { drawings[0].FullName }, summary.FailedDrawings);
+        Assert.Equal(new[] { drawings[1].FullName }, summary.SuccessfulDrawings);
+        Assert.Single(next.Sent);
     }
 }

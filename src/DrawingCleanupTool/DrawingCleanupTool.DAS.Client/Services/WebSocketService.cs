@@ -263,6 +263,23 @@ namespace DrawingCleanupTool.DAS.Client.Services
                         summary.FailedCount++;
                         summary.FailedDrawings.Add(drawing.FullName);
                         summary.Errors.Add($"Operation timeout for {drawing.FullName}: The operation was canceled due to timeout");
+
+                        // A timed-out send or receive aborts the socket
+                        if (ws.State != WebSocketState.Open)
+                        {
+                            _logger.Info("WebSocket connection lost. Attempting to reconnect...");
+                            ws.Dispose();
+                            try
+                            {
+                                ws = await ConnectAsync(overallTimeoutCts.Token);
+                            }
+                            catch (Exception reconnectEx)
+                            {
+                                _logger.Error($"Failed to reconnect: {reconnectEx.Message}", reconnectEx);
+                                summary.Errors.Add($"Failed to reconnect WebSocket: {reconnectEx.Message}");
+                                break;
+                            }
+                        }
                     }
                     catch (InvalidOperationException invEx)
                     {
