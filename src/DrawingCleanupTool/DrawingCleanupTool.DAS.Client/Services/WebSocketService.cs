@@ -177,7 +177,7 @@ namespace DrawingCleanupTool.DAS.Client.Services
             {
                 // Connect to the server
                 ws = await ConnectAsync(overallTimeoutCts.Token);
-                var bufSend = WebSocket.CreateClientBuffer(ApplicationConstants.WebSocketReceiveBufferSize, ApplicationConstants.WebSocketSendBufferSize);
+                var receiveBuffer = WebSocket.CreateClientBuffer(ApplicationConstants.WebSocketReceiveBufferSize, ApplicationConstants.WebSocketSendBufferSize);
 
                 foreach (var drawing in drawings)
                 {
@@ -203,7 +203,7 @@ namespace DrawingCleanupTool.DAS.Client.Services
 
                         await SendAsync(ws, json, operationCts.Token);
                         await Task.Delay(ApplicationConstants.IdleTimeoutDelayMs, operationCts.Token);
-                        var response = await ReceiveAsync(ws, bufSend, operationCts.Token);
+                        var response = await ReceiveAsync(ws, receiveBuffer, operationCts.Token);
 
                         if (ValidateAndProcessResponse(response, drawing.FullName))
                         {
