@@ -17,7 +17,7 @@ namespace DrawingCleanupTool.DAS.Client.Services
 {
     internal class WebSocketService : IWebSocketService
     {
-        private IDasLocalServer? _server;
+        private readonly IDasLocalServer _server;
         private static readonly log4net.ILog _logger = LogManager.GetLogger(typeof(WebSocketService));
         public int Port { get; set; }
         public WebSocketService(IDasLocalServer server)
@@ -32,7 +32,7 @@ namespace DrawingCleanupTool.DAS.Client.Services
         {
             try
             {
-                var webSocket = await _server!.ConnectAsync(ct);
+                var webSocket = await _server.ConnectAsync(ct);
                 return new ClientWebSocketWrapper(webSocket);
             }
             catch (Exception ex)
@@ -66,8 +66,7 @@ namespace DrawingCleanupTool.DAS.Client.Services
 
             try
             {
-                var response = JObject.Parse(message);
-                return response;
+                return JObject.Parse(message);
             }
             catch (JsonException jsonEx)
             {
@@ -192,7 +191,7 @@ namespace DrawingCleanupTool.DAS.Client.Services
                         continue;
                     }
 
-                    Uri uri = new Uri(drawing.FullName ?? "");
+                    Uri uri = new Uri(drawing.FullName);
 
                     try
                     {
@@ -349,7 +348,7 @@ namespace DrawingCleanupTool.DAS.Client.Services
             {
                 headers = new
                 {
-                    apiKey = _server!.ApiKey.ToString()
+                    apiKey = _server.ApiKey.ToString()
                 },
                 requestId = Guid.NewGuid().ToString(),
                 request = "PostWorkItem",
