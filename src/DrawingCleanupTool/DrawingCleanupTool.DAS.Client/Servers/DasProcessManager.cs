@@ -13,7 +13,7 @@ namespace DrawingCleanupTool.DAS.Client.Servers
         private volatile bool _disposed;
         private readonly object _lockObject = new object();
         private StreamWriter? _logWriter;
-        private Task? _serverProcess;
+        private Task? _serverProcessTask;
         private Process? _server;
         private static readonly log4net.ILog _logger = LogManager.GetLogger(typeof(DasProcessManager));
 
@@ -26,7 +26,7 @@ namespace DrawingCleanupTool.DAS.Client.Servers
             {
                 lock (_lockObject)
                 {
-                    return _serverProcess is { Status: TaskStatus.Running } && _server is { HasExited: false };
+                    return _serverProcessTask is { Status: TaskStatus.Running } && _server is { HasExited: false };
                 }
             }
         }
@@ -62,7 +62,7 @@ namespace DrawingCleanupTool.DAS.Client.Servers
                     throw new ObjectDisposedException(nameof(DasProcessManager));
                 }
 
-                if (_serverProcess is { Status: TaskStatus.Running })
+                if (_serverProcessTask is { Status: TaskStatus.Running })
                 {
                     return; // Server already running
                 }
@@ -127,7 +127,7 @@ namespace DrawingCleanupTool.DAS.Client.Servers
                             // Wait for the server process task to complete with timeout
                             try
                             {
-                                _serverProcess?.Wait(TimeSpan.FromSeconds(ApplicationConstants.ServerProcessWaitTimeoutSeconds));
+                                _serverProcessTask?.Wait(TimeSpan.FromSeconds(ApplicationConstants.ServerProcessWaitTimeoutSeconds));
                             }
                             catch (Exception ex)
                             {
@@ -177,13 +177,13 @@ namespace DrawingCleanupTool.DAS.Client.Servers
 
             // Verify the activity JSON file exists in the AutoCAD activities folder
             // Server expects the activity to be in the activities folder, not in autocadServerFolder
-            string activeWorkFolderPath = Path.Combine(autocadInstallationFolder,
+            string activitiesFolderPath = Path.Combine(autocadInstallationFolder,
                 ApplicationConstants.ServerFolderPath,
                 "bin", "activities");
-            string activityJsonPath = Path.Combine(activeWorkFolderPath, $"{ApplicationConstants.CleanupActivityId}.json");
+            string activityJsonPath = Path.Combine(activitiesFolderPath, $"{ApplicationConstants.CleanupActivityId}.json");
             if (!File.Exists(activityJsonPath))
             {
-                string errorMessage = ApplicationConstants.GetActivityFileNotFoundMessage(activityJsonPath, activeWorkFolderPath);
+                string errorMessage = ApplicationConstants.GetActivityFileNotFoundMessage(activityJsonPath, activitiesFolderPath);
                 _logger.Error(errorMessage);
                 throw new FileNotFoundException($"Activity JSON file not found. The file '{ApplicationConstants.CleanupActivityId}.json' must be present in the AutoCAD activities folder.", activityJsonPath);
             }
@@ -236,7 +236,7 @@ namespace DrawingCleanupTool.DAS.Client.Servers
             _server.BeginOutputReadLine();
             _server.BeginErrorReadLine();
 
-            _serverProcess = Task.Run(() =>
+            _serverProcessTask = Task.Run(() =>
             {
                 try
                 {
