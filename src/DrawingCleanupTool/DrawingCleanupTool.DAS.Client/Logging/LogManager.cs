@@ -90,8 +90,7 @@ public static class LogManager
                 hierarchy.Root.AddAppender(fileAppender);
                 _consoleOnlyMode = false;
 
-                var logger = GetLogger(typeof(LogManager));
-                logger.Info($"File logging added. Log file: {logFilePath}");
+                GetLogger(typeof(LogManager)).Info($"File logging added. Log file: {logFilePath}");
                 return;
             }
 
@@ -140,8 +139,7 @@ public static class LogManager
             hierarchy.Configured = true;
             _isInitialized = true;
 
-            var logger2 = GetLogger(typeof(LogManager));
-            logger2.Info($"Logging initialized. Log file: {logFilePath2}");
+            GetLogger(typeof(LogManager)).Info($"Logging initialized. Log file: {logFilePath2}");
         }
     }
 
