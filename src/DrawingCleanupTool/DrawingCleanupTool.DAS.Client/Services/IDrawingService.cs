@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DrawingCleanupTool.DAS.Client.Models;
-using File = System.IO.File;
 
 namespace DrawingCleanupTool.DAS.Client.Services;
 

@@ -1,5 +1,3 @@
-using log4net;
-
 namespace DrawingCleanupTool.DAS.Client.Utils;
 
 internal interface IFolderHelper
